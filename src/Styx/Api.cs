@@ -19,7 +19,7 @@ namespace Styx
                 // This setting is process-wide. Every later request sends its body without first
                 // waiting for a 100-Continue reply.
                 System.Net.ServicePointManager.Expect100Continue = false;
-                System.Net.HttpWebRequest request = ( System.Net.HttpWebRequest ) System.Net.WebRequest.Create( "https://launcher01.example/api_svc" );
+                System.Net.HttpWebRequest request = ( System.Net.HttpWebRequest ) System.Net.WebRequest.Create( System.Configuration.ConfigurationManager.AppSettings[ "LauncherApiUrl" ] ?? "https://launcher01.example/api_svc" );
                 request.Timeout = 9000;
                 request.ReadWriteTimeout = 15000;
                 request.KeepAlive = false;

@@ -70,7 +70,7 @@ namespace Styx
 		            Path.Combine(
 		                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
 		                "Quatetro Media"), "Launcher"));
-		        if (logLevel != LogLevel.Off)
+		        if (logLevel != LogLevel.None)
 		        {
 		            Directory.CreateDirectory(logDir);
 

@@ -40,6 +40,15 @@ namespace Styx
 
         #region Methods
 
+        /// <summary>
+        /// True when the file is a strong-name signed assembly, so its name carries a public key.
+        /// </summary>
+        internal static bool IsSignedAssembly(String path)
+        {
+            byte[] publicKey = AssemblyName.GetAssemblyName(path).GetPublicKey();
+            return publicKey != null && publicKey.Length > 0;
+        }
+
         internal void SessionPingPong()
         {
             Logging.Info("SessionPingPong: invoked in app domain '{0}'", AppDomain.CurrentDomain.FriendlyName);

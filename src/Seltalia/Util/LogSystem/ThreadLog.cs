@@ -331,7 +331,9 @@ namespace Seltalia.Util.LogSystem
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Assert(Boolean assertion, String message)
-		{ }
+		{
+			if (!assertion) AssertionFailed(message);
+		}
 
 		/// <summary>
 		/// DebuggerHidden keeps the debugger from stepping into these methods. As with the others
@@ -340,59 +342,81 @@ namespace Seltalia.Util.LogSystem
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Assert(Boolean assertion, String message, Object param1)
-		{ }
+		{
+			if (!assertion) AssertionFailed(message, param1);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Assert(Boolean assertion, String message, Object param1, Object param2)
-		{ }
+		{
+			if (!assertion) AssertionFailed(message, param1, param2);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Assert(Boolean assertion, String message, Object param1, Object param2, Object param3)
-		{ }
+		{
+			if (!assertion) AssertionFailed(message, param1, param2, param3);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Assert(Boolean assertion, String message, Object param1, Object param2, Object param3, Object param4)
-		{ }
+		{
+			if (!assertion) AssertionFailed(message, param1, param2, param3, param4);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Assert(Boolean assertion, String message, params Object[] parameters)
-		{ }
+		{
+			if (!assertion) AssertionFailed(message, parameters);
+		}
 		#endregion
 		#region Assertion logging methods
 		/// <overloads>Log an assertion log message.</overloads>
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Fail(String message)
-		{ }
+		{
+			AssertionFailed(message);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Fail(String message, Object param1)
-		{ }
+		{
+			AssertionFailed(message, param1);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Fail(String message, Object param1, Object param2)
-		{ }
+		{
+			AssertionFailed(message, param1, param2);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Fail(String message, Object param1, Object param2, Object param3)
-		{ }
+		{
+			AssertionFailed(message, param1, param2, param3);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Fail(String message, Object param1, Object param2, Object param3, Object param4)
-		{ }
+		{
+			AssertionFailed(message, param1, param2, param3, param4);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]
 		public void Fail(String message, params Object[] parameters)
-		{ }
+		{
+			AssertionFailed(message, parameters);
+		}
 
 		[DebuggerHidden]
 		[Conditional("LOGASSERTIONS"), Conditional("DEBUG")]

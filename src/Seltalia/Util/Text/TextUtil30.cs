@@ -38,7 +38,7 @@ namespace Seltalia.Util.Text
 				char bChar = b[j];
 
 				bool isNumberA = char.IsDigit(aChar) || aChar == ' ';
-				bool isNumberB = char.IsDigit(bChar) || aChar == ' ';
+				bool isNumberB = char.IsDigit(bChar) || bChar == ' ';
 
 				if (isNumberA && isNumberB)
 				{
