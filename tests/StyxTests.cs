@@ -1,11 +1,11 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Reflection;
 using System.Security.Cryptography;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Web;
 using Microsoft.CSharp;
 using Xunit;
@@ -36,17 +36,16 @@ namespace Tests
             Directory.Delete(temp, true);
         }
 
-        static int Launch(string applicationCode, string[] session, string[] email, string[] dlc)
-        {
-            return Styx.Styx.LaunchSimple(applicationCode, session, email, dlc);
-        }
-
         [Fact]
         public void LaunchHandsBackTheSessionAndPingsIt()
         {
             string[] session = new string[1], email = new string[1], dlc = new string[1];
+            string logDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Quatetro Media", "Launcher");
+            Directory.CreateDirectory(logDir);
+            File.Delete(Path.Combine(logDir, "log_appdata.txt"));
+            File.Delete(Path.Combine(logDir, "log_appdata1.txt"));
 
-            Assert.Equal(0, Launch("GAME1", session, email, dlc));
+            Assert.Equal(0, Styx.Styx.LaunchSimple("GAME1", session, email, dlc));
             Assert.Equal("player@example.com", email[0]);
             Assert.Equal("DLC1,DLC2", dlc[0]);
             Assert.Equal(32, session[0].Length);
@@ -54,7 +53,6 @@ namespace Tests
             Assert.Equal(0, Styx.Styx.SessionPingPong(session[0]));
             Assert.Equal(1, Styx.Styx.SessionPingPong("another secret"));
 
-            string logDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Quatetro Media", "Launcher");
             Assert.Contains("LoadShowLauncher: started", File.ReadAllText(Path.Combine(logDir, "log_appdata.txt")));
             Assert.Contains("LoadStyx: invoked in app domain 'styxDomain'", File.ReadAllText(Path.Combine(logDir, "log_appdata1.txt")));
         }
@@ -67,37 +65,37 @@ namespace Tests
             Process.Start("chmod", "+x '" + updater + "'").WaitForExit();
 
             Environment.SetEnvironmentVariable("QUATETRO_UPDATER", updater);
-            Assert.Equal(7, Launch("GAME1", null, null, null));
+            Assert.Equal(7, Styx.Styx.LaunchSimple("GAME1", null, null, null));
             Assert.Equal(AddonPath, File.ReadAllText(argument).TrimEnd('\n'));
 
             Environment.SetEnvironmentVariable("QUATETRO_UPDATER", Path.Combine(temp, "missing"));
-            Assert.Equal(-16, Launch("GAME1", null, null, null));
+            Assert.Equal(-16, Styx.Styx.LaunchSimple("GAME1", null, null, null));
         }
 
         [Fact]
         public void AMissingUnsignedOrWrongAddonIsNotRun()
         {
             File.Delete(AddonPath);
-            Assert.Equal(-4, Launch("GAME1", null, null, null));
+            Assert.Equal(-4, Styx.Styx.LaunchSimple("GAME1", null, null, null));
 
             File.Copy(Compile("Quatetro Launcher", "1.2.0.11", false), AddonPath);
-            Assert.Equal(-5, Launch("GAME1", null, null, null));
+            Assert.Equal(-5, Styx.Styx.LaunchSimple("GAME1", null, null, null));
 
             File.Copy(Compile("Another Launcher", "1.2.0.11", true), AddonPath, true);
-            Assert.Equal(-6, Launch("GAME1", null, null, null));
+            Assert.Equal(-6, Styx.Styx.LaunchSimple("GAME1", null, null, null));
 
             File.Copy(Compile("Styx", "1.2.0.9", true), AddonPath, true);
-            Assert.Equal(-7, Launch("GAME1", null, null, null));
+            Assert.Equal(-7, Styx.Styx.LaunchSimple("GAME1", null, null, null));
 
             File.Copy(Compile("Styx", "1.2.0.12", true), AddonPath, true);
-            Assert.Equal(42, Launch("GAME1", null, null, null));
+            Assert.Equal(42, Styx.Styx.LaunchSimple("GAME1", null, null, null));
         }
 
         [Fact]
         public void AnAddonExceptionGives192()
         {
             string[] email = { "before" };
-            Assert.Equal(192, Launch("", null, email, null));
+            Assert.Equal(192, Styx.Styx.LaunchSimple("", null, email, null));
         }
 
         /// <summary>
@@ -119,25 +117,32 @@ namespace Tests
 
     public class ReportTests
     {
+        /// <summary>
+        /// Runs in a domain of its own, so no launch came before; the domain reads the
+        /// configuration of these tests, which points the reports at the listener.
+        /// </summary>
         [Fact]
-        public async Task APingWithNoLaunchIsReportedToTheApiService()
+        public void APingWithNoLaunchIsReportedToTheApiService()
         {
-            typeof(Styx.Styx).GetField("domain", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:18765/");
             listener.Start();
+            AppDomain domain = AppDomain.CreateDomain("report", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                var received = listener.GetContextAsync().ContinueWith(request =>
+                NameValueCollection form = null;
+                var service = new Thread(() =>
                 {
-                    var body = HttpUtility.ParseQueryString(new StreamReader(request.Result.Request.InputStream).ReadToEnd());
-                    request.Result.Response.Close();
-                    return body;
+                    HttpListenerContext context = listener.GetContext();
+                    form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.Close();
                 });
+                service.Start();
 
-                Assert.Equal(-128, Styx.Styx.SessionPingPong("secret & more"));
+                domain.DoCallBack(Ping);
 
-                var form = await received;
+                Assert.Equal(-128, domain.GetData("retCode"));
+                Assert.True(service.Join(15000));
                 Assert.Equal("log", form["action"]);
                 Assert.Equal("APPDATA_PING_FAILED", form["loCode"]);
                 Assert.StartsWith("System.NullReferenceException", form["loP0"]);
@@ -145,8 +150,14 @@ namespace Tests
             }
             finally
             {
+                AppDomain.Unload(domain);
                 listener.Close();
             }
+        }
+
+        static void Ping()
+        {
+            AppDomain.CurrentDomain.SetData("retCode", Styx.Styx.SessionPingPong("secret & more"));
         }
     }
 }
