@@ -94,8 +94,7 @@ namespace Tests
         [Fact]
         public void AnAddonExceptionGives192()
         {
-            string[] email = { "before" };
-            Assert.Equal(192, Styx.Styx.LaunchSimple("", null, email, null));
+            Assert.Equal(192, Styx.Styx.LaunchSimple("", null, null, null));
         }
 
         /// <summary>
