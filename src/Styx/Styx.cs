@@ -169,6 +169,7 @@ namespace Styx
                     p.WaitForExit();
 
                     updateReturnCode = p.ExitCode;
+                    p.Dispose();
 
                     Logging.Info("LoadShowLauncher: update process returned with '{0}'", updateReturnCode);
                 }
@@ -203,20 +204,23 @@ namespace Styx
             // Attached only while the loader instance is being created. Names starting with
             // "AppData," are tried with the default Load first, then as the DLL named by the
             // simple name next to this assembly, so "AppData, Version=…" becomes
-            // "<dir>\AppData.dll". Any other name returns null and fails as usual.
+            // "<dir>\AppData.dll". Any other name returns null and fails as usual. The Load made from
+            // here may raise this event again, and that inner call returns null.
             Logging.Info("AssemblyResolve: resolving '{0}', sender {1}", args.Name, sender);
 
             // Handle "AppData" assemblies
-            if ( args.Name != null && args.Name.StartsWith( "AppData," ) )
+            if ( args.Name != null && args.Name.StartsWith( "AppData," ) && !resolving )
             {
                 Assembly assembly = null;
                 try
                 {
+                    resolving = true;
                     assembly = Assembly.Load( args.Name );
                     Logging.Info( "AssemblyResolve: resolved to '{0}'", assembly );
                     if ( assembly != null ) return assembly;
                 }
                 catch ( Exception e ) { Logging.Error( e ); }
+                finally { resolving = false; }
 
                 String[] nameParts = args.Name.Split( new Char[] { ',' } );
                 String dllPath = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ) + "\\" + nameParts[ 0 ].Trim()+ ".dll";
@@ -227,9 +231,11 @@ namespace Styx
 			return null;
 		}
 
+        [ThreadStatic] static bool resolving;
+
         /// <summary>
         /// Hold the latest child domain and its loader. Every LoadShowLauncher call replaces both,
-        /// and SessionPingPong reads them.
+        /// unloading the old domain, and SessionPingPong reads them.
         /// </summary>
         static AppDomain domain;
         static StyxLoaderSimple loader;
@@ -253,6 +259,7 @@ namespace Styx
 
 			Logging.Info("LoadShowLauncher: Creating domain with application base '{0}'", domaininfo.ApplicationBase);
 
+			if (domain != null) AppDomain.Unload(domain);
 			domain = AppDomain.CreateDomain("styxDomain", null, domaininfo);
 
 			Logging.Info("LoadShowLauncher: Created domain '{0}'", domain == null ? "null" : domain.FriendlyName);

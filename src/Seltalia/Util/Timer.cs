@@ -13,6 +13,7 @@ namespace Seltalia.Util
 
 		private long first;
 		private long lastMs;
+		private long lastUs;
 
 		/// <summary>
 		/// Timer constructor
@@ -80,9 +81,9 @@ namespace Seltalia.Util
 			QueryPerformanceCounter(out value);
 			long ms = 1000000 * (value - first) / frequency;
 			// calculate the elapsed microseconds
-			long elapsed = ms - lastMs;
+			long elapsed = ms - lastUs;
 			// remember the last time
-			lastMs = ms;
+			lastUs = ms;
 			// return the number of microseconds that has elapsed since the last call
 			return elapsed;
 		}

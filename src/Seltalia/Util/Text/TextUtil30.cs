@@ -61,8 +61,8 @@ namespace Seltalia.Util.Text
 					if (diff != 0)
 						return diff;
 
-					i++;
-					j++;
+					i = iEnd;
+					j = jEnd;
 				}
 				else
 				{
