@@ -161,7 +161,7 @@ namespace Styx
                     object updateExecutable = domain.GetData("updateExecutable");
                     // The launcher may overwrite this one-element array, so element 0 is read back
                     // afterwards as the new update executable.
-                    string[] dlc_processed = new string[] { (string)updateExecutable };
+                    string[] updateExecutableArr = new string[] { (string)updateExecutable };
 
                     object updateReturnCode = domain.GetData("updateReturnCode");
 
@@ -177,12 +177,12 @@ namespace Styx
 
                     Logging.Info("LoadStyx: Invoking launcher '{0}', '{1}', '{2}'", applicationCode, updateExecutable, updateReturnCode);
 
-                    object retVal = method.Invoke(null, new object[] { applicationCode, dlc_processed, updateReturnCode, sessionArr, email, dlc });
+                    object retVal = method.Invoke(null, new object[] { applicationCode, updateExecutableArr, updateReturnCode, sessionArr, email, dlc });
 
                     Logging.Info("LoadStyx: Done Invoking launcher, return code '{0}'", retVal);
 
                     domain.SetData("retVal", retVal);
-                    domain.SetData("updateExecutable", dlc_processed[0]);
+                    domain.SetData("updateExecutable", updateExecutableArr[0]);
                     domain.SetData("sessionsecret", sessionArr == null ? null : sessionArr[0]);
                     domain.SetData("useremail", email[0]);
                     domain.SetData("dlc", dlc[0]);
