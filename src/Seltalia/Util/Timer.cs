@@ -79,11 +79,11 @@ namespace Seltalia.Util
 		{
 			long value;
 			QueryPerformanceCounter(out value);
-			long ms = 1000000 * (value - first) / frequency;
+			long us = 1000000 * (value - first) / frequency;
 			// calculate the elapsed microseconds
-			long elapsed = ms - lastUs;
+			long elapsed = us - lastUs;
 			// remember the last time
-			lastUs = ms;
+			lastUs = us;
 			// return the number of microseconds that has elapsed since the last call
 			return elapsed;
 		}
