@@ -47,7 +47,7 @@ namespace Styx
 					Logging.Error( e );
 					Api.ApiLog( "APPDATA_FAILED", e.ToString(), applicationCode );
 					Logging.Info("LaunchSimple: returning 192");
-					return 192; // 192 = GuiExeStarterException = not launched
+					return (int) ReturnCode.ERR_INTERNAL; // 192 = GuiExeStarterException = not launched
 				}
 			}
 			finally
@@ -78,7 +78,7 @@ namespace Styx
 		            for (int i = 0; i < 10; i++)
 		            {
 		                // i = 0 gives "log_appdata.txt" and i = 3 gives "log_appdata3.txt".
-		                string file = "log_appdata" + (((i > 0) ? (object) i : "")) + ".txt";
+		                string file = "log_appdata" + (i > 0 ? i.ToString() : "") + ".txt";
 		                string textLogPath = Path.Combine(logDir, file);
 		                try
 		                {
