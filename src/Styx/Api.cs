@@ -35,8 +35,7 @@ namespace Styx
                 }
 
                 request.Method = "POST";
-                var data = sb.ToString();
-                var encodedData = ENCODING.GetBytes( data );
+                var encodedData = ENCODING.GetBytes( sb.ToString() );
                 // Byte count of the UTF-8 body, set before the request stream is opened.
                 request.ContentLength = encodedData.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
@@ -45,8 +44,7 @@ namespace Styx
 	                stInput.Write( encodedData, 0, encodedData.Length );
 
                 // Only the round trip matters, so the response is disposed unread.
-                using ( ( System.Net.HttpWebResponse ) request.GetResponse() ) // close after use
-	                ;
+                using ( request.GetResponse() ) { } // close after use
 			}
 			catch ( Exception e ) 
 			{
