@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting;
 using Seltalia.Util.LogSystem;
 using System.Runtime.InteropServices;
 using System.Reflection;

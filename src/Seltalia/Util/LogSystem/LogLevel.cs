@@ -1,5 +1,3 @@
-using Seltalia.Util.LogSystem;
-
 namespace Seltalia.Util.LogSystem
 {
     /// <summary>
